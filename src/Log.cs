@@ -644,7 +644,6 @@ namespace UnityEngine
         private static bool CheckFilter (LogType type, string tag, out bool stackOn)
         {
             bool global_stackOn = stack_on;
-            bool local_stackOn = false;
 
             // Debug.isDebugBuild is read only on managed thread 1, taken here as the main thread.
             // Until a call from that thread sets it, is_debug_build stays 0 and no stack is
@@ -656,15 +655,14 @@ namespace UnityEngine
             // 没有设置过滤器时直接使用全局堆栈设置
             if (logFilter == null)
             {
-                stackOn = local_stackOn || global_stackOn;
+                stackOn = global_stackOn;
                 return true;
             }
 
             LogFilterLevel level = logFilter(type, tag);
             // UseDefault falls back to the global stack_on switch. LogStack forces stack capture
-            // on and Log forces it off. local_stackOn is always false here, so it never changes
-            // the result.
-            stackOn = local_stackOn || (level == LogFilterLevel.UseDefault ? global_stackOn   : level == LogFilterLevel.LogStack);
+            // on and Log forces it off.
+            stackOn = level == LogFilterLevel.UseDefault ? global_stackOn   : level == LogFilterLevel.LogStack;
             // Only Ignore suppresses output. UseDefault, Log and LogStack all let the entry
             // through.
             return level != LogFilterLevel.Ignore;
