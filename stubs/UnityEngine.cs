@@ -71,8 +71,8 @@ namespace UnityEngine
 
         public static string ExtractStringFromException(object exception)
         {
-            Exception e = exception as Exception;
-            return e == null ? "" : e.GetType() + ": " + e.Message + "\n" + e.StackTrace;
+            Exception e = (Exception)exception;
+            return e.GetType() + ": " + e.Message + "\n" + e.StackTrace;
         }
     }
 }
